@@ -79,7 +79,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         /// <summary>
         /// Element to include
         /// </summary>
-        public IEnumerable<OdooDataInclude>? Includes { get; set; }
+        public List<OdooDataInclude>? Includes { get; set; }
 
         /// <summary>
         /// Check if the API is authenticated
@@ -160,7 +160,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         {
             Type objectType = typeof(T);
             GenericOdooEntityDao dao = new GenericOdooEntityDao(_config);
-            foreach (var include in Includes ?? Array.Empty<OdooDataInclude>())
+            foreach (var include in Includes ?? [])
             {
                 PropertyInfo property = objectType.GetProperty(include.PropertyName);
                 if (property.GetCustomAttribute<Many2OnePropertyAttribute>() is Many2OnePropertyAttribute m2oAttribute)

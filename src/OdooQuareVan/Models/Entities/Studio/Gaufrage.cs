@@ -1,0 +1,11 @@
+namespace com.evrivo.lib.OdooQuareVan.Models.Entities.Studio;
+
+[ModelName("x_gaufrage")]
+public class Gaufrage : IOdooEntity
+{
+    [ModelField("id")]
+    public int Id { get; set; }
+
+    [ModelField("display_name")]
+    public string? DisplayName { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace com.evrivo.lib.OdooQuareVan.Models.Enums;
+
+public enum TypeProduct
+{
+    [ModelField("product")]
+    STOCKABLE
+}

@@ -1,0 +1,5 @@
+namespace com.evrivo.lib.OdooQuareVan.Models.Exceptions;
+
+public class OdooApiException(string message) : Exception(message)
+{
+}

@@ -1,0 +1,5 @@
+namespace com.evrivo.lib.OdooQuareVan.Models.Exceptions;
+
+public class OdooColumnCastException(string message) : Exception(message)
+{
+}
