@@ -1,5 +1,7 @@
 using com.evrivo.lib.OdooQuareVan;
 using com.evrivo.lib.OdooQuareVan.Models.Config;
+using com.evrivo.lib.OdooQuareVan.Models.Entities;
+using com.evrivo.lib.OdooQuareVan.Services;
 using Microsoft.Extensions.DependencyInjection;
 using System.Diagnostics;
 
@@ -41,6 +43,14 @@ public sealed class OdooServer : IDisposable
     public T Get<T>() where T : notnull
     {
         return _provider.GetRequiredService<T>();
+    }
+
+    /// <summary>
+    /// Read a record back from the server, through a new general service (so no cache)
+    /// </summary>
+    public async Task<T> Read<T>(int id) where T : IOdooEntity, new()
+    {
+        return (await Get<IOdooGeneralService>().GetById<T>(id))!;
     }
 
     public void Dispose()
