@@ -327,7 +327,8 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             // web search
             OdooCondition<T> c = new OdooCondition<T>("id", OdooOperator.IN, ids.Where(i => cache.All(e => e.Id != i)).ToArray());
             List<T> elements = new List<T>();
-            elements.AddRange(await this.GetByConditon<T>(c));
+            if (!CacheOnly)
+                elements.AddRange(await this.GetByConditon<T>(c));
             elements.AddRange(cache);
             return elements;
         }

@@ -153,7 +153,7 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
 
         public async Task<List<Dictionary<string, object>>> GetAllFieldsByCondition<T>(object[] conditions, params string[] IgnoredTypes) where T : IOdooEntity, new()
         {
-            return await _dao.GetAllFieldsByCondition<T>(conditions);
+            return await _dao.GetAllFieldsByCondition<T>(conditions, IgnoredTypes);
         }
 
         public async Task<IEnumerable<StockData>>   CalculateStockInLocation(int productId, int locationId)

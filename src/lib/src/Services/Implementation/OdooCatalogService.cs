@@ -23,6 +23,7 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
             Context = _dataContext
         };
 
+        _productCategories = await dao.GetAll<ProductCategory>();
         await dao.GetAll<StudioHead>();
         await dao.GetAll<StudioHead>();
         await dao.GetAll<StudioComplexe>();
