@@ -29,11 +29,12 @@ internal static class OdooEntityHelper
     /// <exception cref="OdooColumnCastException"></exception>
     public static IEnumerable<T> FromXmlRpcStructArray<T>(XmlRpcStruct[] rows) where T : IOdooEntity, new()
     {
+        List<(PropertyInfo Property, ModelFieldAttribute Field)> fields = GetFields(typeof(T)).ToList();
         List<T> elements = new List<T>();
         foreach (XmlRpcStruct row in rows)
         {
             T element = new T();
-            foreach ((PropertyInfo property, ModelFieldAttribute field) in GetFields(typeof(T)))
+            foreach ((PropertyInfo property, ModelFieldAttribute field) in fields)
             {
                 if (row.ContainsKey(field.Name))
                     property.SetValue(element, ToPropertyValue(row[field.Name], property, field.Name));
