@@ -72,9 +72,11 @@ internal static class OdooEntityHelper
 
     private static IEnumerable<(PropertyInfo Property, ModelFieldAttribute Field)> GetFields(Type type)
     {
-        return type.GetProperties()
-            .Where(p => p.GetCustomAttribute<ModelFieldAttribute>() != null)
-            .Select(p => (p, p.GetCustomAttribute<ModelFieldAttribute>()!));
+        foreach (PropertyInfo property in type.GetProperties())
+        {
+            if (property.GetCustomAttribute<ModelFieldAttribute>() is ModelFieldAttribute field)
+                yield return (property, field);
+        }
     }
 
     private static object? ToPropertyValue(object? value, PropertyInfo property, string fieldName)
