@@ -75,6 +75,10 @@ public class CatalogServiceTests
 
         Assert.Equal("COMPLEXE ALU 30", Assert.Single(await catalog.GetSkirtComplexProducts()).Name);
         Assert.Equal(["CAPS-A-PF", "CAPS-B-PF", "SF TETE 40"], (await catalog.GetProductsByCategoryNames("Produits finis", "Semi fini de tête")).Select(p => p.Name));
+
+        IOdooCatalogService fresh = odoo.Get<IOdooCatalogService>();
+        IEnumerable<Product>[] together = await Task.WhenAll(fresh.GetFinishedProducts(), fresh.GetProductsByCategoryNames("Produits finis"));
+        Assert.Equal(["CAPS-A-PF", "CAPS-B-PF"], together[1].Select(p => p.Name));
     }
 
     [Fact]

@@ -61,12 +61,17 @@ public class UpdateServiceTests
     {
         using OdooServer odoo = new OdooServer();
         IOdooUpdateService update = odoo.Get<IOdooUpdateService>();
+        IOdooGeneralService general = odoo.Get<IOdooGeneralService>();
+        ProductAttribute finish = await general.Add(new ProductAttribute { Name = "Finition" });
+        ProductAttributeValue finishGold = await general.Add(new ProductAttributeValue { Name = "Or", AttributeId = finish.Id });
 
         int gold = await update.CreateOrGetVariante(1, "Or", "Couleur");
         Product variant = await odoo.Read<Product>(gold);
         Assert.NotEqual(1, gold);
         Assert.Equal(1, variant.TemplateId);
-        Assert.Equal("Or", (await odoo.Read<ProductVarianteValue>(Assert.Single(variant.VarianteValueIds!))).Name);
+        ProductVarianteValue goldValue = await odoo.Read<ProductVarianteValue>(Assert.Single(variant.VarianteValueIds!));
+        Assert.Equal("Or", goldValue.Name);
+        Assert.NotEqual(finishGold.Id, goldValue.ValueId);
 
         Assert.Equal(gold, await update.CreateOrGetVariante(1, "Or", "Couleur"));
         int silver = await update.CreateOrGetVariante(1, "Argent", "Couleur");
@@ -85,6 +90,12 @@ public class UpdateServiceTests
 
         Nomenclature phantom = await odoo.Read<Nomenclature>(await update.CreateOrUpdateNomenclature(null, 2, "m²", 1, true, 7, NomenclatureType.PHANTOM));
         Assert.Equal(("phantom", 2, 7, 2), (phantom.TypeNomenclature, phantom.VarianteId, phantom.CreateApiId, phantom.UnityOfMeasureId));
+
+        IOdooUpdateService retried = odoo.Get<IOdooUpdateService>();
+        odoo.Get<OdooContext>()._config.ApiKey = "wrong-key";
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => retried.CreateOrUpdateNomenclature(null, 2, "Unités", 1, false));
+        odoo.Get<OdooContext>()._config.ApiKey = "demo-api-key";
+        Assert.Equal(1, (await odoo.Read<Nomenclature>(await retried.CreateOrUpdateNomenclature(null, 2, "Unités", 1, false))).UnityOfMeasureId);
     }
 
     [Fact]

@@ -38,10 +38,10 @@ public class OdooUpdateService : IOdooUpdateService
             return _dataContext;
         }
 
-        _dataContext = new OdooDataContext();
+        var dataContext = new OdooDataContext();
         var dao = new GenericOdooEntityDao(_odooContext._config)
         {
-            Context = _dataContext
+            Context = dataContext
         };
         _productCategories = await dao.GetAll<ProductCategory>();
         _studioConicites = await dao.GetAll<StudioConicite>();
@@ -52,7 +52,7 @@ public class OdooUpdateService : IOdooUpdateService
         _studioComplexes = await dao.GetAll<StudioComplexe>();
         _uoms = await dao.GetAll<UnityOfMeasure>();
 
-        return _dataContext;
+        return _dataContext = dataContext;
     }
 
     private static async Task InsertFinishedMoveLines(IOdooEntityDao dao, FabricationOrder fabricationOrder)
@@ -394,10 +394,10 @@ public class OdooUpdateService : IOdooUpdateService
                 productAttributeId = productAttribute.Id;
                 
                 var valueAttributeCondition =
-                    new OdooCondition<ProductAttributeValue>(p => p.Name, OdooOperator.LIKE, varianteValue);
+                    new OdooCondition<ProductAttributeValue>(p => p.AttributeId, OdooOperator.EQUAL, productAttributeId);
                 IEnumerable<ProductAttributeValue> productAttributeValues =
                     await dao.GetByConditon(valueAttributeCondition);
-                value = productAttributeValues.FirstOrDefault();
+                value = productAttributeValues.FirstOrDefault(v => v.Name == varianteValue);
                 if (value == null)
                 {
                     value = new ProductAttributeValue()

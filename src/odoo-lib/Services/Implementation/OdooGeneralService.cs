@@ -33,16 +33,16 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
             if (_dataContext != null)
                 return _dataContext;
 
-            _dataContext = new OdooDataContext();
+            OdooDataContext dataContext = new OdooDataContext();
             IOdooEntityDao  dao = new GenericOdooEntityDao(_odooContext._config);
-            dao.Context = _dataContext;
+            dao.Context = dataContext;
 
             await dao.GetAll<StudioHead>(null!);
             await dao.GetAll<StudioHead>(null!);
             await dao.GetAll<StudioDecoupe>(null!);
             await dao.GetAll<StudioComplexe>(null!);
 
-            return _dataContext;
+            return _dataContext = dataContext;
         }
 
         public async Task<T>    Add<T>(T element) where T : IOdooEntity, new()

@@ -17,10 +17,10 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
         if (_dataContext != null)
             return _dataContext;
 
-        _dataContext = new OdooDataContext();
+        OdooDataContext dataContext = new OdooDataContext();
         IOdooEntityDao dao = new GenericOdooEntityDao(_odooContext._config)
         {
-            Context = _dataContext
+            Context = dataContext
         };
 
         _productCategories = await dao.GetAll<ProductCategory>();
@@ -28,7 +28,7 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
         await dao.GetAll<StudioHead>();
         await dao.GetAll<StudioComplexe>();
         await dao.GetAll<StudioDecoupe>();
-        return _dataContext;
+        return _dataContext = dataContext;
     }
 
     public async Task<IEnumerable<Product>> GetAllProducts()
