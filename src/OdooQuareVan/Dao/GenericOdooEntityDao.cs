@@ -22,9 +22,9 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         private IOdooXmlRpcServiceProxy _objectProxy;
 
         /// <summary>
-        /// uuid retrieved when authenticate
+        /// uid retrieved when authenticate
         /// </summary>
-        private int? _uuid;
+        private int? _uid;
 
         /// <summary>
         /// odoo config
@@ -87,7 +87,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         /// <returns></returns>
         private bool IsAuthenticated()
         {
-            return _uuid != null;
+            return _uid != null;
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             {
                 Task task = new Task(() =>
                 {
-                    _uuid = _commonProxy.Authenticate(_config.Database, _config.Username, _config.ApiKey, "");
+                    _uid = _commonProxy.Authenticate(_config.Database, _config.Username, _config.ApiKey, "");
                 });
                 task.Start();
                 await task;
@@ -136,7 +136,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
 
             Task<object[]> task = new Task<object[]>(() =>
             {
-                return _objectProxy.ExecuteKw(_config.Database, _uuid ?? throw new UnauthorizedAccessException(), _config.ApiKey, modelname, "search_read", new object[] { conditions }, keywords) as object[] ?? Array.Empty<object>();
+                return _objectProxy.ExecuteKw(_config.Database, _uid ?? throw new UnauthorizedAccessException(), _config.ApiKey, modelname, "search_read", new object[] { conditions }, keywords) as object[] ?? Array.Empty<object>();
             });
             task.Start();
             XmlRpcStruct[] results = (await task).Select(o => (XmlRpcStruct)o).ToArray();
@@ -328,28 +328,28 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             OdooCondition<T> c = new OdooCondition<T>("id", OdooOperator.IN, ids.Where(i => cache.All(e => e.Id != i)).ToArray());
             List<T> elements = new List<T>();
             if (!CacheOnly)
-                elements.AddRange(await this.GetByConditon<T>(c));
+                elements.AddRange(await this.GetByCondition<T>(c));
             elements.AddRange(cache);
             return elements;
         }
 
         /// <summary>
-        /// Return all the elements matchinf the condition
+        /// Return all the elements matching the condition
         /// </summary>
         /// <returns></returns>
-        public async Task<IEnumerable<T>> GetByConditon<T>(int? take, int? skip, OdooCondition<T>[] conditions) where T : IOdooEntity, new()
+        public async Task<IEnumerable<T>> GetByCondition<T>(int? take, int? skip, OdooCondition<T>[] conditions) where T : IOdooEntity, new()
         {
             object[] conditionsXmlRpc = conditions.Select(c => c.ToXmlRpcCondition()).ToArray();
             return await this.GetRequest<T>(conditionsXmlRpc, take, skip);
         }
 
         /// <summary>
-        /// Return all elements matchinf the condition
+        /// Return all elements matching the condition
         /// </summary>
         /// <returns></returns>
-        public Task<IEnumerable<T>> GetByConditon<T>(params OdooCondition<T>[] conditions) where T : IOdooEntity, new()
+        public Task<IEnumerable<T>> GetByCondition<T>(params OdooCondition<T>[] conditions) where T : IOdooEntity, new()
         {
-            return GetByConditon(null, null, conditions);
+            return GetByCondition(null, null, conditions);
         }
 
         /// <summary>
@@ -373,7 +373,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
                 {
                     return _objectProxy.ExecuteKw(
                         _config.Database,
-                        _uuid ?? throw new UnauthorizedAccessException(),
+                        _uid ?? throw new UnauthorizedAccessException(),
                         _config.ApiKey,
                         modelname,
                         "create",
@@ -410,7 +410,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
                 {
                     return _objectProxy.ExecuteKw(
                         _config.Database,
-                        _uuid ?? throw new UnauthorizedAccessException(),
+                        _uid ?? throw new UnauthorizedAccessException(),
                         _config.ApiKey,
                         modelname,
                         "create",
@@ -449,7 +449,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
                 {
                     return (bool)_objectProxy.ExecuteKw(
                         _config.Database,
-                        _uuid ?? throw new UnauthorizedAccessException(),
+                        _uid ?? throw new UnauthorizedAccessException(),
                         _config.ApiKey,
                         modelname,
                         "write",
@@ -488,7 +488,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
                 {
                     _objectProxy.ExecuteKw(
                         _config.Database,
-                        _uuid ?? throw new UnauthorizedAccessException(),
+                        _uid ?? throw new UnauthorizedAccessException(),
                         _config.ApiKey,
                         modelname,
                         "unlink",
@@ -509,7 +509,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             await Authenticate();
             string modelname = OdooEntityHelper.GetModelName<T>();
 
-            var fieldsXmlRpc = _objectProxy.ExecuteKw(_config.Database, _uuid ?? throw new UnauthorizedAccessException(), _config.ApiKey, modelname, "fields_get", new object[] { }, new XmlRpcStruct
+            var fieldsXmlRpc = _objectProxy.ExecuteKw(_config.Database, _uid ?? throw new UnauthorizedAccessException(), _config.ApiKey, modelname, "fields_get", new object[] { }, new XmlRpcStruct
             {
                 { "attributes", new string [] { "string", "store", "type", "readonly" } },
                 { "context", _defaultContext }
@@ -523,11 +523,11 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             {
                 var fieldType = ((XmlRpcStruct)((XmlRpcStruct)fieldsXmlRpc)[key])["type"];
                 bool fieldReadOnly = (bool)((XmlRpcStruct)((XmlRpcStruct)fieldsXmlRpc)[key])["readonly"];
-                bool fieldIsfyStored = (bool)((XmlRpcStruct)((XmlRpcStruct)fieldsXmlRpc)[key])["store"];
+                bool fieldIsStored = (bool)((XmlRpcStruct)((XmlRpcStruct)fieldsXmlRpc)[key])["store"];
                 fieldReadOnly = false;
                 if (!(IgnoredTypes.Contains(fieldType) || fieldReadOnly))
                 {
-                    if (fieldIsfyStored)
+                    if (fieldIsStored)
                     {
                         dicFields[(string)key] = fieldType;
                         avFields.Add((string)key);
@@ -537,7 +537,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             var fields = avFields.ToArray();
             Task<object[]> t = new Task<object[]>(() =>
             {
-                return _objectProxy.ExecuteKw(_config.Database, _uuid ?? throw new UnauthorizedAccessException(), _config.ApiKey, modelname, "search_read", new object[] { conditions }, new XmlRpcStruct { { "fields", fields }, { "context", _defaultContext } }) as object[] ?? Array.Empty<object>();
+                return _objectProxy.ExecuteKw(_config.Database, _uid ?? throw new UnauthorizedAccessException(), _config.ApiKey, modelname, "search_read", new object[] { conditions }, new XmlRpcStruct { { "fields", fields }, { "context", _defaultContext } }) as object[] ?? Array.Empty<object>();
             });
             t.Start();
             XmlRpcStruct[] resultsXmlRpc = (await t).Select(o => (XmlRpcStruct)o).ToArray();

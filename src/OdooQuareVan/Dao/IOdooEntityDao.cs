@@ -12,7 +12,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
 
         Task<T> GetById<T>(int id) where T : IOdooEntity, new();
 
-        Task<IEnumerable<T>> GetByConditon<T>(params OdooCondition<T>[] conditions) where T : IOdooEntity, new();
+        Task<IEnumerable<T>> GetByCondition<T>(params OdooCondition<T>[] conditions) where T : IOdooEntity, new();
 
         Task<T> Add<T>(T element, params string[] insertedFields) where T : IOdooEntity, new();
     }

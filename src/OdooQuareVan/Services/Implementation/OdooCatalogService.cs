@@ -86,7 +86,7 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
         OdooCondition<Product>[] filter =
            [new OdooCondition<Product>(p => p.Name, OdooOperator.LIKE, "%-PF")];
 
-        return await dao.GetByConditon(filter);
+        return await dao.GetByCondition(filter);
     }
 
     public async Task<IEnumerable<Product>> GetProductsWithoutBom()
@@ -104,7 +104,7 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
         OdooCondition<Product>[] filter =
            [new OdooCondition<Product>(p => p.NomenclatureIds, OdooOperator.EQUAL, false)];
 
-        return await dao.GetByConditon(filter);
+        return await dao.GetByCondition(filter);
     }
 
     public async Task<Product> AddProduct(Product product)
@@ -162,7 +162,7 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
         OdooCondition<Product>[] filter =
             [new OdooCondition<Product>(p => p.CategoryId, OdooOperator.EQUAL, categoryId)];
 
-        return await dao.GetByConditon(filter);
+        return await dao.GetByCondition(filter);
     }
 
     public async Task<IEnumerable<Product>> GetProductsByCategoryNames(params string[] categoryNames)
@@ -184,7 +184,7 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
         OdooCondition<Product>[] filter =
             [new OdooCondition<Product>(p => p.CategoryId, OdooOperator.IN, categoriesIds)];
 
-        return await dao.GetByConditon(filter);
+        return await dao.GetByCondition(filter);
     }
 
     public async Task<IEnumerable<Product>> GetFinishedProductsWithoutNomenclature()
@@ -206,7 +206,7 @@ internal class OdooCatalogService(OdooContext odooContext) : IOdooCatalogService
            [new OdooCondition<Product>(p => p.NomenclatureIds, OdooOperator.EQUAL, false),
           new OdooCondition<Product>(p => p.Name, OdooOperator.LIKE, "%-PF")];
 
-        return await dao.GetByConditon(filter);
+        return await dao.GetByCondition(filter);
     }
 
     public async Task<IEnumerable<Product>> GetSkirtComplexProducts()

@@ -85,7 +85,7 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
 
         public async Task<IEnumerable<T>>   GetFiltered<T>(params OdooCondition<T>[] conditions) where T : IOdooEntity, new()
         {
-            return await _dao.GetByConditon<T>(conditions);
+            return await _dao.GetByCondition<T>(conditions);
         }
 
         public async Task<IEnumerable<T>>   GetBySpecification<T>(OdooSpecification<T> specification) where T : IOdooEntity, new()
@@ -100,7 +100,7 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
             }
             dao.Includes = specification.Includes;
 
-            return await dao.GetByConditon<T>(specification.Take, specification.Skip, specification.Conditions.ToArray());
+            return await dao.GetByCondition<T>(specification.Take, specification.Skip, specification.Conditions.ToArray());
         }
 
         public async Task<T?>   GetById<T>(int id) where T : IOdooEntity, new()
@@ -118,7 +118,7 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
 
             dao.Includes = includes;
 
-            return await dao.GetByConditon<Product>(new OdooCondition<Product>(p => p.CategoryId, OdooOperator.IN, categoryIds.ToArray()));
+            return await dao.GetByCondition<Product>(new OdooCondition<Product>(p => p.CategoryId, OdooOperator.IN, categoryIds.ToArray()));
         }
 
         public async Task<IEnumerable<Location>>    GetLocations()

@@ -362,7 +362,7 @@ public class OdooUpdateService : IOdooUpdateService
         var templateId = product.TemplateId;
         var templateCondition =
             new OdooCondition<ProductVarianteValue>(p => p.TemplateId, OdooOperator.EQUAL, templateId);
-        IEnumerable<ProductVarianteValue> varianteRealisticyLines = await dao.GetByConditon(templateCondition);
+        IEnumerable<ProductVarianteValue> varianteRealisticyLines = await dao.GetByCondition(templateCondition);
 
         var productVarianteValue =
             varianteRealisticyLines.FirstOrDefault(v => v.Name == varianteValue);
@@ -376,7 +376,7 @@ public class OdooUpdateService : IOdooUpdateService
             {
                 var attributeCondition =
                     new OdooCondition<ProductAttribute>(p => p.Name, OdooOperator.LIKE, caracteristicName);
-                IEnumerable<ProductAttribute> productAttributes = await dao.GetByConditon(attributeCondition);
+                IEnumerable<ProductAttribute> productAttributes = await dao.GetByCondition(attributeCondition);
                 var productAttribute = productAttributes.FirstOrDefault();
                 
                 if (productAttribute == null)
@@ -396,7 +396,7 @@ public class OdooUpdateService : IOdooUpdateService
                 var valueAttributeCondition =
                     new OdooCondition<ProductAttributeValue>(p => p.AttributeId, OdooOperator.EQUAL, productAttributeId);
                 IEnumerable<ProductAttributeValue> productAttributeValues =
-                    await dao.GetByConditon(valueAttributeCondition);
+                    await dao.GetByCondition(valueAttributeCondition);
                 value = productAttributeValues.FirstOrDefault(v => v.Name == varianteValue);
                 if (value == null)
                 {
@@ -436,7 +436,7 @@ public class OdooUpdateService : IOdooUpdateService
                     new OdooCondition<ProductAttributeValue>(p => p.AttributeId, OdooOperator.EQUAL,
                         productAttributeId);
                 IEnumerable<ProductAttributeValue> productAttributeValues =
-                    await dao.GetByConditon(productAttributeValueCondition);
+                    await dao.GetByCondition(productAttributeValueCondition);
                 value = productAttributeValues.FirstOrDefault(v => v.Name == varianteValue);
 
                 if (value == null)
@@ -458,7 +458,7 @@ public class OdooUpdateService : IOdooUpdateService
                 await dao.Update(line, nameof(line.valueIds));
             }
             
-            varianteRealisticyLines = await dao.GetByConditon<ProductVarianteValue>(templateCondition,
+            varianteRealisticyLines = await dao.GetByCondition<ProductVarianteValue>(templateCondition,
                 new OdooCondition<ProductVarianteValue>(p => p.ValueId, OdooOperator.EQUAL, value.Id));
             productVarianteValue = varianteRealisticyLines.FirstOrDefault();
         }
@@ -468,7 +468,7 @@ public class OdooUpdateService : IOdooUpdateService
         var templateProductCondition = new OdooCondition<Product>(p => p.TemplateId, OdooOperator.EQUAL, templateId);
         await dao.GetById<ProductTemplate>(templateId);
         
-        var properVariantesProducts = await dao.GetByConditon(templateProductCondition);
+        var properVariantesProducts = await dao.GetByCondition(templateProductCondition);
         var varianteProduct = properVariantesProducts
             ?.FirstOrDefault(p => 
                 p.VarianteValueIds == null 
@@ -494,7 +494,7 @@ public class OdooUpdateService : IOdooUpdateService
         }
         
         var condition = new OdooCondition<Product>(p => p.Id, OdooOperator.EQUAL, productId);
-        var product = (await dao.GetByConditon(condition)).FirstOrDefault();
+        var product = (await dao.GetByCondition(condition)).FirstOrDefault();
 
 
         var nomenclature = new Nomenclature()
@@ -981,14 +981,14 @@ public class OdooUpdateService : IOdooUpdateService
         var fabricationOrder = await GetFabricationOrder(dao, fabricationOrderId);
         var procurementGroupId = fabricationOrder.ProcurementGroupId;
 
-        var finishedMoveLines = await dao.GetByConditon(new OdooCondition<Move>
+        var finishedMoveLines = await dao.GetByCondition(new OdooCondition<Move>
         (
             m => m.ProductionFabricationOrderId,
             OdooOperator.EQUAL,
             fabricationOrderId)
         );
         
-        var componentsMoveLines = await dao.GetByConditon(new OdooCondition<Move>
+        var componentsMoveLines = await dao.GetByCondition(new OdooCondition<Move>
         (
             m => m.FabricationOrderId,
             OdooOperator.EQUAL,
