@@ -91,9 +91,9 @@ public class OdooUpdateService : IOdooUpdateService
         {
             Context = await InitContext()
         };
-        var head2 = _studioHead.FirstOrDefault(c => c.DisplayName?.ToLower().Trim() == head?.ToLower().Trim())
+        var studioHead = _studioHead.FirstOrDefault(c => c.DisplayName?.ToLower().Trim() == head?.ToLower().Trim())
                     ?? throw new ArgumentException("head not found");
-        var complex2 = _studioComplexes.FirstOrDefault(c => c.DisplayName?.ToLower().Trim() == complex?.ToLower().Trim());
+        var studioComplexe = _studioComplexes.FirstOrDefault(c => c.DisplayName?.ToLower().Trim() == complex?.ToLower().Trim());
 
         
         var product = new Product()
@@ -106,14 +106,14 @@ public class OdooUpdateService : IOdooUpdateService
             IdConicite = conicityId,
             CentilisationId = centilisationId,
             GaufrageId = gaufrageId ?? -1,
-            IdTypeTete = head2?.Id ?? -1,
+            IdTypeTete = studioHead?.Id ?? -1,
             LinkedContacts = customerId == default ? [] : [customerId.Value],
             SaleOk = saleOk,
             PurchaseOk = purchaseOk,
             Type = TypeProduct.STOCKABLE.GetOdooFieldValue(),
             Tracking = TrackingProduct.LOT.GetOdooFieldValue(),
             LienSharePoint = sharePoint,
-            ComplexeId = complex2?.Id ?? -1,
+            ComplexeId = studioComplexe?.Id ?? -1,
             MentionFiscaleId = mentionFiscaleId ?? -1,
             CrdPF = crd,
             BatNumber = BATNumber,
@@ -153,7 +153,7 @@ public class OdooUpdateService : IOdooUpdateService
             propsToUpdate.Add(nameof(product.GaufrageId));
         }
         
-        if (complex2 != default)
+        if (studioComplexe != default)
         {
             propsToUpdate.Add(nameof(product.ComplexeId));
         }
@@ -362,14 +362,14 @@ public class OdooUpdateService : IOdooUpdateService
         var templateId = product.TemplateId;
         var templateCondition =
             new OdooCondition<ProductVarianteValue>(p => p.TemplateId, OdooOperator.EQUAL, templateId);
-        IEnumerable<ProductVarianteValue> varianteRealisticyLines = await dao.GetByCondition(templateCondition);
+        IEnumerable<ProductVarianteValue> templateVarianteValues = await dao.GetByCondition(templateCondition);
 
         var productVarianteValue =
-            varianteRealisticyLines.FirstOrDefault(v => v.Name == varianteValue);
+            templateVarianteValues.FirstOrDefault(v => v.Name == varianteValue);
 
         if (productVarianteValue == null)
         {
-            var lineId = varianteRealisticyLines.FirstOrDefault()?.LineId ?? -1;
+            var lineId = templateVarianteValues.FirstOrDefault()?.LineId ?? -1;
             var productAttributeId = -1;
             ProductAttributeValue value;
             if (lineId < 0)
@@ -458,9 +458,9 @@ public class OdooUpdateService : IOdooUpdateService
                 await dao.Update(line, nameof(line.valueIds));
             }
             
-            varianteRealisticyLines = await dao.GetByCondition<ProductVarianteValue>(templateCondition,
+            templateVarianteValues = await dao.GetByCondition<ProductVarianteValue>(templateCondition,
                 new OdooCondition<ProductVarianteValue>(p => p.ValueId, OdooOperator.EQUAL, value.Id));
-            productVarianteValue = varianteRealisticyLines.FirstOrDefault();
+            productVarianteValue = templateVarianteValues.FirstOrDefault();
         }
         
         dao.Context = new OdooDataContext();
@@ -569,7 +569,7 @@ public class OdooUpdateService : IOdooUpdateService
             throw new KeyNotFoundException($"Unity of measure {unity} was not found");
         }
 
-        var nomenclature = new NomenclatureLine()
+        var nomenclatureLine = new NomenclatureLine()
         {
             NomenclatureId = nomenclatureId,
             ComponentId = componentId,
@@ -582,26 +582,26 @@ public class OdooUpdateService : IOdooUpdateService
 
         var propsToUpdate = new List<string>()
         {
-            nameof(nomenclature.NomenclatureId),
-            nameof(nomenclature.ComponentId),
-            nameof(nomenclature.Pas),
-            nameof(nomenclature.Laize),
-            nameof(nomenclature.Quantity),
-            nameof(nomenclature.UnityOfMeasureId)
+            nameof(nomenclatureLine.NomenclatureId),
+            nameof(nomenclatureLine.ComponentId),
+            nameof(nomenclatureLine.Pas),
+            nameof(nomenclatureLine.Laize),
+            nameof(nomenclatureLine.Quantity),
+            nameof(nomenclatureLine.UnityOfMeasureId)
         };
 
         if (toolId != default && toolId > 0)
         {
-            propsToUpdate.Add(nameof(nomenclature.OutillageId));
+            propsToUpdate.Add(nameof(nomenclatureLine.OutillageId));
         }
 
         if (nomenclatureLineId.HasValue)
         {
-            nomenclature.Id = nomenclatureLineId.Value;
-            var isUpdated = dao.Update(nomenclature, propsToUpdate.ToArray());
+            nomenclatureLine.Id = nomenclatureLineId.Value;
+            var isUpdated = dao.Update(nomenclatureLine, propsToUpdate.ToArray());
             if (await isUpdated)
             {
-                return nomenclature.Id;
+                return nomenclatureLine.Id;
             }
             else
             {
@@ -609,7 +609,7 @@ public class OdooUpdateService : IOdooUpdateService
             }
         }
 
-        return await dao.AddWithoutGet(nomenclature, propsToUpdate.ToArray());
+        return await dao.AddWithoutGet(nomenclatureLine, propsToUpdate.ToArray());
     }
 
     public async Task<int> CreateOrUpdateOperation(int? operationId, int nomenclatureId, string name, int seq,
@@ -749,9 +749,9 @@ public class OdooUpdateService : IOdooUpdateService
             }
         }
 
-        FabricationOrder insertedProduct = await dao.Add(fabricationOrder, propsToUpdate.ToArray());
-        await InsertFinishedMoveLines(dao, insertedProduct);
-        return insertedProduct.Id;
+        FabricationOrder insertedFabricationOrder = await dao.Add(fabricationOrder, propsToUpdate.ToArray());
+        await InsertFinishedMoveLines(dao, insertedFabricationOrder);
+        return insertedFabricationOrder.Id;
     }
 
     public async Task<int> CreateOrUpdateOrderFabricationComposant(int? fabricationOrderComposantId, int? nomenclatureLineId,
@@ -866,7 +866,7 @@ public class OdooUpdateService : IOdooUpdateService
             throw new KeyNotFoundException($"Unity of measure {unity} was not found");
         }
         
-        var fabricationOrder = new Workorder()
+        var workorder = new Workorder()
         {
             Name = name,
             FabricationOrderId = fabricationOrderId,
@@ -879,23 +879,23 @@ public class OdooUpdateService : IOdooUpdateService
 
         var propsToUpdate = new List<string>()
         {
-            nameof(fabricationOrder.Name),
-            nameof(fabricationOrder.Duration),
-            nameof(fabricationOrder.ArticleId),
-            nameof(fabricationOrder.WorkcenterId),
-            nameof(fabricationOrder.UnityOfMeasureId),
-            nameof(fabricationOrder.PlannedDate),
+            nameof(workorder.Name),
+            nameof(workorder.Duration),
+            nameof(workorder.ArticleId),
+            nameof(workorder.WorkcenterId),
+            nameof(workorder.UnityOfMeasureId),
+            nameof(workorder.PlannedDate),
         };
         
         var returnedId = -1;
         
         if (workOrderId.HasValue)
         {
-            fabricationOrder.Id = workOrderId.Value;
-            var isUpdated = await dao.Update(fabricationOrder, propsToUpdate.ToArray());
+            workorder.Id = workOrderId.Value;
+            var isUpdated = await dao.Update(workorder, propsToUpdate.ToArray());
             if (isUpdated)
             {
-                returnedId = fabricationOrder.Id;
+                returnedId = workorder.Id;
             }
             else
             {
@@ -904,8 +904,8 @@ public class OdooUpdateService : IOdooUpdateService
         }
         else
         {
-            propsToUpdate.Add(nameof(fabricationOrder.FabricationOrderId));
-            return await dao.AddWithoutGet(fabricationOrder, propsToUpdate.ToArray());
+            propsToUpdate.Add(nameof(workorder.FabricationOrderId));
+            return await dao.AddWithoutGet(workorder, propsToUpdate.ToArray());
         }
 
         return returnedId;
