@@ -185,10 +185,8 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
                             {
                                 foreach (T e in elements)
                                 {
-                                    object eltIdObject = idProperty.GetValue(e);
-                                    if (eltIdObject is int)
+                                    if (idProperty.GetValue(e) is int eltId)
                                     {
-                                        int eltId = (int)eltIdObject;
                                         property.SetValue(e, subElements.FirstOrDefault(se => se.Id == eltId));
                                     }
                                 }
@@ -242,15 +240,14 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             MethodInfo method = this.GetType().GetMethod("GetByIds").MakeGenericMethod(type);
 
             // Appelle la méthode avec la liste des IDs
-            Task myTask = method.Invoke(this, new object[] { ids }) as Task;
-            var taskType = myTask.GetType();
-            var resultProperty = taskType.GetProperty("Result");
+            Task task = method.Invoke(this, new object[] { ids }) as Task;
+            var resultProperty = task.GetType().GetProperty("Result");
 
             // Attend la fin de l'exécution de la tâche
-            await myTask;
+            await task;
 
             // Retourne la liste résultante
-            return resultProperty.GetValue(myTask);
+            return resultProperty.GetValue(task);
         }
 
         /// <summary>
@@ -275,15 +272,14 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             MethodInfo method = this.GetType().GetMethod("GetById").MakeGenericMethod(type);
 
             // Appelle la méthode avec l'id
-            Task myTask = method.Invoke(this, new object[] { id }) as Task;
-            var taskType = myTask.GetType();
-            var resultProperty = taskType.GetProperty("Result");
+            Task task = method.Invoke(this, new object[] { id }) as Task;
+            var resultProperty = task.GetType().GetProperty("Result");
 
             // Attend la fin de l'exécution de la tâche
-            await myTask;
+            await task;
 
             // Retourne l'élément résultant
-            return resultProperty.GetValue(myTask);
+            return resultProperty.GetValue(task);
         }
 
         /// <summary>
@@ -365,7 +361,6 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         {
             await Authenticate();
             string modelname = OdooEntityHelper.GetModelName<T>();
-            string[] fields = OdooEntityHelper.GetFieldNames<T>();
             XmlRpcStruct keywords = new XmlRpcStruct { { "context", _defaultContext } };
             try
             {
@@ -401,7 +396,6 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         {
             await Authenticate();
             string modelname = OdooEntityHelper.GetModelName<T>();
-            string[] fields = OdooEntityHelper.GetFieldNames<T>();
             XmlRpcStruct keywords = new XmlRpcStruct();
             keywords["context"] = _defaultContext;
             try
@@ -419,8 +413,7 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
                     ) as int?;
                 });
                 task.Start();
-                int result = await task ?? throw new OdooEntityException("Creation bug");
-                return result;
+                return await task ?? throw new OdooEntityException("Creation bug");
             }
             catch (XmlRpcFaultException exc)
             {
@@ -441,7 +434,6 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         {
             await Authenticate();
             string modelname = OdooEntityHelper.GetModelName<T>();
-            string[] fields = OdooEntityHelper.GetFieldNames<T>();
             XmlRpcStruct keywords = new XmlRpcStruct { { "context", _defaultContext } };
             try
             {
@@ -480,8 +472,6 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
         {
             await Authenticate();
             string modelname = OdooEntityHelper.GetModelName<T>();
-            string[] fields = OdooEntityHelper.GetFieldNames<T>();
-            XmlRpcStruct keywords = new XmlRpcStruct();
             try
             {
                 Task task = new Task(() =>
@@ -544,9 +534,9 @@ namespace com.evrivo.lib.OdooQuareVan.Dao
             foreach (var r in resultsXmlRpc)
             {
                 Dictionary<string, object> result = new Dictionary<string, object>();
-                foreach (string key in ((XmlRpcStruct)r).Keys)
+                foreach (string key in r.Keys)
                 {
-                    result[key] = ((XmlRpcStruct)r)[key];
+                    result[key] = r[key];
                 }
                 results.Add(result);
             }
