@@ -37,10 +37,10 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
             IOdooEntityDao  dao = new GenericOdooEntityDao(_odooContext._config);
             dao.Context = dataContext;
 
-            await dao.GetAll<StudioHead>(null!);
-            await dao.GetAll<StudioHead>(null!);
-            await dao.GetAll<StudioDecoupe>(null!);
-            await dao.GetAll<StudioComplexe>(null!);
+            await dao.GetAll<StudioHead>();
+            await dao.GetAll<StudioHead>();
+            await dao.GetAll<StudioDecoupe>();
+            await dao.GetAll<StudioComplexe>();
 
             return _dataContext = dataContext;
         }
@@ -72,12 +72,12 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
 
             do
             {
-                IEnumerable<T>  temp = (await this.GetAll<T>(pagesize, currentCounter)).ToArray();
+                IEnumerable<T>  page = (await this.GetAll<T>(pagesize, currentCounter)).ToArray();
 
-                loopCount = temp.Count();
+                loopCount = page.Count();
                 currentCounter += loopCount;
 
-                foreach (T value in temp)
+                foreach (T value in page)
                     yield return value;
             }
             while (loopCount >= pagesize);
@@ -112,33 +112,29 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
         {
             IOdooEntityDao dao = new GenericOdooEntityDao(_odooContext._config);
             dao.Context = await InitContext();
-            List<OdooDataInclude>   includes = new List<OdooDataInclude>();
-
-            includes.AddRange(OdooDataInclude.Build<Product>(includeStrings));
-
-            dao.Includes = includes;
+            dao.Includes = OdooDataInclude.Build<Product>(includeStrings);
 
             return await dao.GetByCondition<Product>(new OdooCondition<Product>(p => p.CategoryId, OdooOperator.IN, categoryIds.ToArray()));
         }
 
         public async Task<IEnumerable<Location>>    GetLocations()
         {
-            return await _dao.GetAll<Location>(null!);
+            return await _dao.GetAll<Location>();
         }
 
         public async Task<IEnumerable<PickingType>> GetPickingTypes()
         {
-            return await _dao.GetAll<PickingType>(null!);
+            return await _dao.GetAll<PickingType>();
         }
 
         public async Task<IEnumerable<MaintenanceEquipment>>    GetTools()
         {
-            return await _dao.GetAll<MaintenanceEquipment>(null!);
+            return await _dao.GetAll<MaintenanceEquipment>();
         }
 
         public async Task<IEnumerable<Workcenter>>  GetWorkCenters()
         {
-            return await _dao.GetAll<Workcenter>(null!);
+            return await _dao.GetAll<Workcenter>();
         }
 
         public async Task<IEnumerable<Partner>> GetPartnersCompany()
@@ -192,7 +188,7 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
 
         public Task<IEnumerable<User>>  GetUsers()
         {
-            return _dao.GetAll<User>(null!);
+            return _dao.GetAll<User>();
         }
 
         public async Task<IEnumerable<Move>> GetAllWaitingDelivery()

@@ -24,15 +24,15 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
             dao.Context = new OdooDataContext();
 
             // Prefetch des données n'ayant pas dépendance
-            await dao.GetAll<Models.Entities.Product.Product>(null!);
-            await dao.GetAll<Nomenclature>(null!);
-            await dao.GetAll<Models.Entities.Miscellaneous.UnityOfMeasure>(null!);
-            await dao.GetAll<Models.Entities.Miscellaneous.Company>(null!);
-            await dao.GetAll<Models.Entities.Stock.Location>(null!);
-            await dao.GetAll<Models.Entities.Stock.PickingType>(null!);
-            await dao.GetAll<Models.Entities.Stock.Move>(null!);
-            await dao.GetAll<Models.Entities.Stock.MoveLine>(null!);
-            await dao.GetAll<Workorder>(null!);
+            await dao.GetAll<Models.Entities.Product.Product>();
+            await dao.GetAll<Nomenclature>();
+            await dao.GetAll<Models.Entities.Miscellaneous.UnityOfMeasure>();
+            await dao.GetAll<Models.Entities.Miscellaneous.Company>();
+            await dao.GetAll<Models.Entities.Stock.Location>();
+            await dao.GetAll<Models.Entities.Stock.PickingType>();
+            await dao.GetAll<Models.Entities.Stock.Move>();
+            await dao.GetAll<Models.Entities.Stock.MoveLine>();
+            await dao.GetAll<Workorder>();
 
             // Préparation de la requête
             dao.Includes = OdooDataInclude.Build<FabricationOrder>(
@@ -50,7 +50,7 @@ namespace com.evrivo.lib.OdooQuareVan.Services.Implementation
             foreach (OdooDataInclude include in dao.Includes)
                 include.CacheOnly = true;
 
-            return await dao.GetAll<FabricationOrder>(null!);
+            return await dao.GetAll<FabricationOrder>();
         }
     }
 }

@@ -598,8 +598,8 @@ public class OdooUpdateService : IOdooUpdateService
         if (nomenclatureLineId.HasValue)
         {
             nomenclatureLine.Id = nomenclatureLineId.Value;
-            var isUpdated = dao.Update(nomenclatureLine, propsToUpdate.ToArray());
-            if (await isUpdated)
+            var isUpdated = await dao.Update(nomenclatureLine, propsToUpdate.ToArray());
+            if (isUpdated)
             {
                 return nomenclatureLine.Id;
             }
